@@ -1,0 +1,101 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Reflection;
+using System.Windows.Forms;
+
+namespace BonjourBrowser
+{
+    public static class Version
+    {
+        private const string CheckUrl = "http://vendor.example/Downloads/BonjourBrowser/win-ver";
+        private const string DownloadUrl = "http://vendor.example/Downloads/BonjourBrowser/BonjourBrowserSetup.exe";
+
+        public static string VersionStr
+        {
+            get
+            {
+                Assembly currentAssembly = Assembly.GetExecutingAssembly();
+                var assemblyName = currentAssembly.GetName();
+                var ver = assemblyName.Version;
+                var str = ver.Major + "." + String.Format("{0:00}", int.Parse(ver.Minor.ToString()));
+                return str;
+            }
+        }
+
+        public static bool ParseVersion(string version, out int minor, out int major)
+        {
+            minor = 0;
+            major = 0;
+            try
+            {
+                var dotPosition = version.IndexOf(".");
+                minor = Convert.ToInt32(version.Substring(0, dotPosition));
+                major = Convert.ToInt32(version.Substring(dotPosition + 1));
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+
+
+            return true;
+        }
+
+        public static void CheckForUpdates(Form currentWindow)
+        {
+            Cursor.Current = Cursors.WaitCursor;
+            var path = Path.GetTempFileName();
+            var webClient = new WebClient();
+            try
+            {
+                webClient.DownloadFile(CheckUrl, path);
+            }
+            catch (Exception)
+            {
+                MessageBox.Show(currentWindow, "Could not check for updates", "Update check", MessageBoxButtons.OK);
+                Cursor.Current = Cursors.Arrow;
+                File.Delete(path);
+                return;
+            }
+
+            var dereaultReader = new StreamReader(path);
+            var str = dereaultReader.ReadToEnd();
+            dereaultReader.Close();
+            Cursor.Current = Cursors.Arrow;
+            File.Delete(path);
+
+            int remoteMinor, remoteMajor, minor, major;
+            var okMinor = ParseVersion(VersionStr, out minor, out major);
+            var okMajor = ParseVersion(str, out remoteMinor, out remoteMajor);
+            if (okMinor && okMajor)
+            {
+                if ((minor < remoteMinor) || (minor == remoteMinor && major < remoteMajor))
+                {
+                    var messageStr = "New version of Bonjour Browser (" + str + ") is available. Would you like to download the updated version in your browser?";
+                    if (MessageBox.Show(currentWindow, messageStr, "Update check", MessageBoxButtons.YesNo) == DialogResult.Yes)
+                    {
+                        try
+                        {
+                            Process.Start(DownloadUrl);
+                        }
+                        catch
+                        {
+                            
+                        }
+                        Application.Exit();
+                    }
+                }
+                else
+                {
+                    MessageBox.Show(currentWindow, "Bonjour Browser is up to date", "Update check", MessageBoxButtons.OK);
+                }
+            }
+            else
+            {
+                MessageBox.Show(currentWindow, "Could not check for updates", "Update check", MessageBoxButtons.OK);
+            }
+        }
+    }
+}
