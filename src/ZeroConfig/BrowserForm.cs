@@ -363,7 +363,20 @@ namespace BonjourBrowser
 
         private void linkLabelWebsite_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
         {
-            Process.Start("http://vendor.example/bonjourbrowser");
+            OpenUrl("http://vendor.example/bonjourbrowser");
+        }
+
+        // Mono 6.8 finds xdg-open for a URL but never runs it, so the URL is handed to xdg-open here
+        public static void OpenUrl(string url)
+        {
+            try
+            {
+                Process.Start(url);
+            }
+            catch (System.ComponentModel.Win32Exception)
+            {
+                Process.Start("xdg-open", url);
+            }
         }
 
         private void Browser_FormClosed(object sender, FormClosedEventArgs e)

@@ -78,7 +78,7 @@ namespace BonjourBrowser
                     {
                         try
                         {
-                            Process.Start(DownloadUrl);
+                            BrowserForm.OpenUrl(DownloadUrl);
                         }
                         catch
                         {
