@@ -4,7 +4,9 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Security;
 using System.Net.Sockets;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -94,7 +96,7 @@ namespace BonjourBrowser.Tests
                 var asked = Serve(served);
                 ClickLink(run, "linkCheckForUpdates");
                 Assert.Equal(message, run.Answer("Update check", answer));
-                if (served != null) Assert.StartsWith("GET http://vendor.example/Downloads/BonjourBrowser/win-ver ", await asked);
+                if (served != null) Assert.Equal(new[] { "CONNECT vendor.example:443 HTTP/1.1", "GET /Downloads/BonjourBrowser/win-ver HTTP/1.1" }, await asked);
                 Assert.False(run.Closed);
             }
         }
@@ -108,7 +110,7 @@ namespace BonjourBrowser.Tests
                 Serve("1.05");
                 ClickLink(run, "linkCheckForUpdates");
                 run.Answer("Update check", "Yes");
-                Assert.Equal("http://vendor.example/Downloads/BonjourBrowser/BonjourBrowserSetup.exe", WaitForLine(opened));
+                Assert.Equal("https://vendor.example/Downloads/BonjourBrowser/BonjourBrowserSetup.exe", WaitForLine(opened));
                 Assert.True(SpinWait.SpinUntil(() => run.Closed, 10000));
             }
         }
@@ -173,32 +175,56 @@ namespace BonjourBrowser.Tests
             RunningForm.Click(run.OnScreen(name, link => new Point(5, link.Height / 2)), 1);
         }
 
-        // Points the program's web requests at a one-shot local server that answers with 'version'
-        // (null: nothing listens); gives the request line it got.
-        private static Task<string> Serve(string version)
+        // Points the program's web requests at a one-shot local proxy that tunnels them to a TLS server
+        // for vendor.example answering with 'version' (null: nothing listens); gives the request lines it got.
+        private static Task<string[]> Serve(string version)
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port);
+            ServicePointManager.ServerCertificateValidationCallback = (sender, certificate, chain, errors) => certificate.GetCertHashString() == VendorCertificate.Value.GetCertHashString();
             if (version == null)
             {
                 listener.Stop();
-                return Task.FromResult<string>(null);
+                return Task.FromResult<string[]>(null);
             }
             return Task.Run(() =>
             {
                 using (var client = listener.AcceptTcpClient())
                 {
-                    var reader = new StreamReader(client.GetStream());
-                    var request = reader.ReadLine();
-                    while (reader.ReadLine() != "") { }
-                    var answer = Encoding.ASCII.GetBytes("HTTP/1.0 200 OK\r\nContent-Length: " + version.Length + "\r\n\r\n" + version);
-                    client.GetStream().Write(answer, 0, answer.Length);
                     listener.Stop();
-                    return request;
+                    var connect = ReadRequest(client.GetStream());
+                    if (!connect.StartsWith("CONNECT ")) return new[] { connect };
+                    var established = Encoding.ASCII.GetBytes("HTTP/1.0 200 Connection established\r\n\r\n");
+                    client.GetStream().Write(established, 0, established.Length);
+                    using (var tls = new SslStream(client.GetStream()))
+                    {
+                        tls.AuthenticateAsServer(VendorCertificate.Value);
+                        var request = ReadRequest(tls);
+                        var answer = Encoding.ASCII.GetBytes("HTTP/1.0 200 OK\r\nContent-Length: " + version.Length + "\r\n\r\n" + version);
+                        tls.Write(answer, 0, answer.Length);
+                        return new[] { connect, request };
+                    }
                 }
             });
         }
+
+        // Gives the first line of an HTTP request, after reading the rest of its head.
+        private static string ReadRequest(Stream stream)
+        {
+            var reader = new StreamReader(stream);
+            var request = reader.ReadLine();
+            while (!string.IsNullOrEmpty(reader.ReadLine())) { }
+            return request;
+        }
+
+        // A self-signed certificate for vendor.example, made by openssl, that only this test process trusts.
+        private static readonly Lazy<X509Certificate2> VendorCertificate = new Lazy<X509Certificate2>(() =>
+        {
+            var pfx = Path.GetTempFileName();
+            Process.Start("sh", "-c 'openssl req -x509 -newkey rsa:2048 -nodes -subj /CN=vendor.example -keyout /dev/stdout 2>/dev/null | openssl pkcs12 -export -legacy -passout pass: -out " + pfx + "'").WaitForExit();
+            return new X509Certificate2(pfx, "");
+        });
 
         // Sets BROWSER, which xdg-open hands URLs to, to a script that writes them to the file it gives.
         private static string RecordBrowser()

@@ -9,8 +9,8 @@ namespace BonjourBrowser
 {
     public static class Version
     {
-        private const string CheckUrl = "http://vendor.example/Downloads/BonjourBrowser/win-ver";
-        private const string DownloadUrl = "http://vendor.example/Downloads/BonjourBrowser/BonjourBrowserSetup.exe";
+        private const string CheckUrl = "https://vendor.example/Downloads/BonjourBrowser/win-ver";
+        private const string DownloadUrl = "https://vendor.example/Downloads/BonjourBrowser/BonjourBrowserSetup.exe";
 
         public static string VersionStr
         {
