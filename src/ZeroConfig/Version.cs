@@ -24,15 +24,15 @@ namespace BonjourBrowser
             }
         }
 
-        public static bool ParseVersion(string version, out int minor, out int major)
+        public static bool ParseVersion(string version, out int major, out int minor)
         {
-            minor = 0;
             major = 0;
+            minor = 0;
             try
             {
                 var dotPosition = version.IndexOf(".");
-                minor = Convert.ToInt32(version.Substring(0, dotPosition));
-                major = Convert.ToInt32(version.Substring(dotPosition + 1));
+                major = Convert.ToInt32(version.Substring(0, dotPosition));
+                minor = Convert.ToInt32(version.Substring(dotPosition + 1));
             }
             catch (Exception)
             {
@@ -60,20 +60,20 @@ namespace BonjourBrowser
                 return;
             }
 
-            var dereaultReader = new StreamReader(path);
-            var str = dereaultReader.ReadToEnd();
-            dereaultReader.Close();
+            var reader = new StreamReader(path);
+            var remoteVersion = reader.ReadToEnd();
+            reader.Close();
             Cursor.Current = Cursors.Arrow;
             File.Delete(path);
 
-            int remoteMinor, remoteMajor, minor, major;
-            var okMinor = ParseVersion(VersionStr, out minor, out major);
-            var okMajor = ParseVersion(str, out remoteMinor, out remoteMajor);
-            if (okMinor && okMajor)
+            int remoteMajor, remoteMinor, major, minor;
+            var okLocal = ParseVersion(VersionStr, out major, out minor);
+            var okRemote = ParseVersion(remoteVersion, out remoteMajor, out remoteMinor);
+            if (okLocal && okRemote)
             {
-                if ((minor < remoteMinor) || (minor == remoteMinor && major < remoteMajor))
+                if ((major < remoteMajor) || (major == remoteMajor && minor < remoteMinor))
                 {
-                    var messageStr = "New version of Bonjour Browser (" + str + ") is available. Would you like to download the updated version in your browser?";
+                    var messageStr = "New version of Bonjour Browser (" + remoteVersion + ") is available. Would you like to download the updated version in your browser?";
                     if (MessageBox.Show(currentWindow, messageStr, "Update check", MessageBoxButtons.YesNo) == DialogResult.Yes)
                     {
                         try
