@@ -49,19 +49,15 @@ namespace BonjourBrowser
         {
             string executingAssemblyPath = Assembly.GetExecutingAssembly().Location;
             string currentFolder = Path.GetDirectoryName(executingAssemblyPath);
-            string mDNSResponderPath = currentFolder + "\\mDNSResponder.exe";
-            return mDNSResponderPath;
+            return currentFolder + "\\mDNSResponder.exe";
         }
 
         private void StartMdns(string mdnsResponderPath)
         {
             ProcessStartInfo startInfo = new ProcessStartInfo(mdnsResponderPath) { CreateNoWindow = true };
-            Process mDNSProcess = new Process();
             startInfo.UseShellExecute = false;
             startInfo.Arguments = "-server ";
-            mDNSProcess.StartInfo = startInfo;
-            var myProcess = Process.Start(startInfo);
-            MDNSProcess = myProcess;
+            MDNSProcess = Process.Start(startInfo);
         }
 
         private static void KillMdns()
@@ -183,8 +179,7 @@ namespace BonjourBrowser
             servicesList.BeginUpdate();
             foreach (NetService tempService in readyForInsertion)
             {
-                var nameString = tempService.Type;
-                var item = new ListViewItem(nameString);
+                var item = new ListViewItem(tempService.Type);
                 item.Tag = tempService;
                 item.SubItems.Add(tempService.Name);
                 servicesList.Items.Add(item);
@@ -325,7 +320,7 @@ namespace BonjourBrowser
                 _nsBrowser.SearchForService(selectedService.Type, selectedService.Domain);
                 _mBrowsing = true;
                 if (selected.Count <= 0) return;
-                Resolve((NetService)selected[0].Tag);
+                Resolve(selectedService);
                 return;
             }
             ClearTXTInfo();
@@ -343,7 +338,7 @@ namespace BonjourBrowser
             var ver = assemblyName.Version;
             var str = String.Format("{0}.{1}",
                                         ver.Major,
-                                        String.Format("{0:00}", int.Parse(ver.Minor.ToString())));
+                                        String.Format("{0:00}", ver.Minor));
             labelVersion.Text = "Bonjour Browser v. " + str + " © 2011-2015 Example Vendor, Obtedex";
 
 
@@ -444,8 +439,7 @@ namespace BonjourBrowser
             {
                 try
                 {
-                    var s = item.Text;
-                    Clipboard.SetText(s);
+                    Clipboard.SetText(item.Text);
                 }
                 catch
                 {

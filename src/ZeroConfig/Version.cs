@@ -19,8 +19,7 @@ namespace BonjourBrowser
                 Assembly currentAssembly = Assembly.GetExecutingAssembly();
                 var assemblyName = currentAssembly.GetName();
                 var ver = assemblyName.Version;
-                var str = ver.Major + "." + String.Format("{0:00}", int.Parse(ver.Minor.ToString()));
-                return str;
+                return ver.Major + "." + String.Format("{0:00}", ver.Minor);
             }
         }
 
