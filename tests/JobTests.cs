@@ -223,7 +223,9 @@ namespace BonjourBrowser.Tests
         {
             var pfx = Path.GetTempFileName();
             Process.Start("sh", "-c 'openssl req -x509 -newkey rsa:2048 -nodes -subj /CN=vendor.example -keyout /dev/stdout 2>/dev/null | openssl pkcs12 -export -legacy -passout pass: -out " + pfx + "'").WaitForExit();
-            return new X509Certificate2(pfx, "");
+            var certificate = new X509Certificate2(pfx, "");
+            File.Delete(pfx);
+            return certificate;
         });
 
         // Sets BROWSER, which xdg-open hands URLs to, to a script that writes them to the file it gives.
